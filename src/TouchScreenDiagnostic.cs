@@ -259,7 +259,7 @@ namespace Torritix.TechHub.Plugins
                     var executedSubtestsKey = new List<string>();
                     bool progressComplete = false;
 
-                    var subtests = TouchscreenDiagWrapperHelper.GetDiagnostics(GetTestName(diagnosticType), COMMODITY_TYPE.TOUCHSCREEN, itemId);
+                    var subtests = TouchscreenDiagWrapperHelper.GetDiagnostics(GetTestName(diagnosticType), COMMODITY_TYPE.COMMODITY_TYPE_TOUCH_SCREEN, itemId);
                     var completeSubtestsList = GetDiagnosticscompleteSubtestsList();
                     // If GetDiagnostics returns null, the count is 0. Note that line 248 would
                     // then throw when a SubTests filter is given.
