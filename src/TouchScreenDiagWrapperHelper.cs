@@ -23,11 +23,11 @@ namespace Torritix.TechHub.Plugins
 
             if (subStrings?.Any() ?? false)
             {
-                // The right-to-left match makes group 1 the second-to-last comma field, so
+                // The greedy match makes group 1 the second-to-last comma field, so
                 // "a,b,ID,c" yields "ID"; lines with fewer than two commas yield nothing and are
                 // dropped.
                 var validDeviceIds = subStrings
-                    .Select(config => new Regex(@".*,(.*),.*", RegexOptions.RightToLeft)
+                    .Select(config => new Regex(@".*,(.*),.*")
                         .Matches(config)
                         .Select(m => m.Groups[1]?.Value)
                         .FirstOrDefault()).Where(id => !string.IsNullOrWhiteSpace(id))
