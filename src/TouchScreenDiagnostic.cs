@@ -259,7 +259,7 @@ namespace Torritix.TechHub.Plugins
                     var executedSubtestsKey = new List<string>();
                     bool progressComplete = false;
 
-                    var subtests = TouchscreenDiagWrapperHelper.GetDiagnostics(GetTestName(diagnosticType), COMMODITY_TYPE.COMMODITY_TYPE_TOUCH_SCREEN, itemId);
+                    var subtests = TouchscreenDiagWrapperHelper.GetDiagnostics(GetTestName(diagnosticType), COMMODITY_TYPE.COMMODITY_TYPE_TOUCH_SCREEN, GetItemIdMappedValue(itemId));
                     var completeSubtestsList = GetDiagnosticscompleteSubtestsList();
                     // If GetDiagnostics returns null, the count is 0. Note that line 248 would
                     // then throw when a SubTests filter is given.
@@ -277,10 +277,8 @@ namespace Torritix.TechHub.Plugins
                         // entry, so it counts toward the overall result and is shown to the user.
                         foreach (var subtestFromScript in arguments.SubTests)
                         {
-                            // This compare is case-sensitive, unlike the filter above, so a key
-                            // that differs only in case is reported as not supported even though
-                            // it runs.
-                            if (!subtests.Where(s=>s.DiagTestKey ==subtestFromScript.Key).ToList().Any()) 
+                            // This compare ignores case, like the filter above.
+                            if (!subtests.Where(s=>string.Equals(s.DiagTestKey, subtestFromScript.Key, StringComparison.OrdinalIgnoreCase)).ToList().Any()) 
                             {
                                 _log.Debug($"TouchScreenDiagnostic : Subtest from script not getting excuted : {subtestFromScript.Key}");
                                 List<DIAGNOSTIC_INFO> matchingSubtests = completeSubtestsList.Where(completeList => completeList.DiagTestKey == subtestFromScript.Key).ToList() ;
@@ -332,9 +330,9 @@ namespace Torritix.TechHub.Plugins
                                 if((arguments.SubTests?.Count?? 0 ) > 0)
                                 {
                                     // Parameters are passed only for Coverage and Multitouch, and
-                                    // only for the service consumer. A subtest that is not found
-                                    // here gives null, and reading its Parameters then throws.
-                                    SubTestInfo subtestFromScript = arguments.SubTests?.SingleOrDefault(x => x.Key == subtest.DiagTestKey);
+                                    // only for the service consumer. Keys are matched without
+                                    // regard to case, as in the filter.
+                                    SubTestInfo subtestFromScript = arguments.SubTests?.SingleOrDefault(x => string.Equals(x.Key, subtest.DiagTestKey, StringComparison.OrdinalIgnoreCase));
 
                                     if(subtest.DiagTestKey.Equals("idiag.touchscreen.test.Coverage"))
                                     {
