@@ -86,8 +86,8 @@ internal class ConsoleProgress : IProgress<ProgressUpdate>
     /// <inheritdoc/>
     public void Report(ProgressUpdate update)
     {
-        var status = update.StatusCode is null ? string.Empty : $" status={update.StatusCode}/{update.StatusString}";
+        var status = string.Join("/", new[] { update.StatusCode, update.StatusString }.Where(s => s is not null));
         Console.WriteLine($"Progress: device={update.DeviceId} test=\"{update.TestName}\" ({update.TestKey}) " +
-            $"progress={update.Progress} overall={update.OverallProgress} result={update.ResultKey}{status} completed={update.IsDiagnosticCompleted}");
+            $"progress={update.Progress} overall={update.OverallProgress} result={update.ResultKey} status={status} completed={update.IsDiagnosticCompleted}");
     }
 }

@@ -38,8 +38,7 @@ namespace UIEngine
         /// </summary>
         public Task<string> GetTestStatus()
         {
-            _writer.Write("[UI] verdict (Passed/Failed): ");
-            _writer.Flush();
+            _writer.WriteLine("[UI] verdict (Passed/Failed)?");
             return Task.FromResult(_reader.ReadLine()?.Trim());
         }
 
