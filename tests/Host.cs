@@ -39,7 +39,7 @@ internal static class Host
             TouchScreenConfiguration = configuration ?? Array.Empty<string>(),
             TouchScreenSubtests = subtests ?? new(),
         };
-        var path = Path.GetTempFileName();
+        var path = Path.Combine(Path.GetTempPath(), $"touchscreen-machine-{Environment.ProcessId}.json");
         File.WriteAllText(path, JsonSerializer.Serialize(machine));
         Environment.SetEnvironmentVariable("STUB_MACHINE", path);
         return new TouchScreenDiagnostic(null);
