@@ -281,7 +281,7 @@ namespace Torritix.TechHub.Plugins
                             if (!subtests.Where(s=>string.Equals(s.DiagTestKey, subtestFromScript.Key, StringComparison.OrdinalIgnoreCase)).ToList().Any()) 
                             {
                                 _log.Debug($"TouchScreenDiagnostic : Subtest from script not getting excuted : {subtestFromScript.Key}");
-                                List<DIAGNOSTIC_INFO> matchingSubtests = completeSubtestsList.Where(completeList => completeList.DiagTestKey == subtestFromScript.Key).ToList() ;
+                                List<DIAGNOSTIC_INFO> matchingSubtests = completeSubtestsList.Where(completeList => string.Equals(completeList.DiagTestKey, subtestFromScript.Key, StringComparison.OrdinalIgnoreCase)).ToList() ;
                                 var statusCode = "NotSupported";
                                 var statusString = "NotApplicable";
                                 executedSubtestsKey.Add(GetMappedResultKey(ResultType.NotApplicable));
