@@ -144,24 +144,24 @@ namespace Torritix.TechHub.Plugins
             var touchScreenDiagnosticResult = new TouchScreenDiagnosticResult();
             var datatypeGuid = touchScreenDiagnosticResult.Metadata.GetDatatypeGuid();
 
-            var getDeviceStatus = GetDeviceStatus(datatypeGuid, itemIDs, progress, GetTestName(), GetTestKey(), arguments.AppProcessId);
+            var deviceStatuses = GetDeviceStatus(datatypeGuid, itemIDs, progress, GetTestName(), GetTestKey(), arguments.AppProcessId);
             // An empty device list returns an empty result and reports no progress.
-            if (!getDeviceStatus.Any())
+            if (!deviceStatuses.Any())
             {
                 return new List<DiagnosticsDatatypeItem<TouchScreenDiagnosticResult>>() ;
             }
             int deviceIndex = 1;
-            int totalDeviceCount = getDeviceStatus.Count();
+            int totalDeviceCount = deviceStatuses.Count();
             // This resets the progress base for a new run, because the field lives as long as the
             // plugin.
             lastOverallProgressReported = 0 ;
             this.UiEngineInterfaceProxy = arguments.UiEngineInterfaceProxy;
             List<DiagnosticsDatatypeItem<TouchScreenDiagnosticResult>> results = new List<DiagnosticsDatatypeItem<TouchScreenDiagnosticResult>>();
-            foreach (var device in getDeviceStatus)
+            foreach (var device in deviceStatuses)
             {
                 // This is the overall progress after this device, used only for devices that are
                 // not present. Example: device 1 of 3 gives 33.
-                int tempProgress = (int)((deviceIndex * 100.0) / totalDeviceCount);
+                int progressAfterDevice = (int)((deviceIndex * 100.0) / totalDeviceCount);
                 if (device.Item2)
                 {
                     results.Add(new DiagnosticsDatatypeItem<TouchScreenDiagnosticResult>(
@@ -170,7 +170,7 @@ namespace Torritix.TechHub.Plugins
                 }
                 else
                 {
-                    SendNoDeviceProgressUpdate(progress, GetTestName(), GetTestKey(), device.Item1, tempProgress);
+                    SendNoDeviceProgressUpdate(progress, GetTestName(), GetTestKey(), device.Item1, progressAfterDevice);
                 }
                 deviceIndex++;
             }
@@ -306,7 +306,7 @@ namespace Torritix.TechHub.Plugins
                         int subTestIndex = 0;
                         foreach (DIAGNOSTIC_INFO subtest in subtests)
                         {
-                            int tempProgress = ++subTestIndex;
+                            ++subTestIndex;
                             progressData.StartTime = Timestamp.FromDateTimeOffset(DateTimeOffset.UtcNow);
                             progressData.TestKey = subtest.DiagTestKey;
                             progressData.TestName = subtest.DiagTestName;
@@ -366,13 +366,13 @@ namespace Torritix.TechHub.Plugins
                             // Integer division happens before the multiply: with 3 subtests 100 /
                             // 3 is 33, so the last subtest gives 99, not 100. That is why the
                             // finally block forces 100 for the last device.
-                            int? finalProgressValue = tempProgress * (100 / subtestCount);
+                            int? finalProgressValue = subTestIndex * (100 / subtestCount);
                             // Each device takes an equal share of the overall bar, added to the
                             // value reached by earlier devices. Example: two devices, device 1
                             // done gives 0 + 100 / 2 = 50, and device 2 then runs from 50 to 100.
                             progressData.OverallProgress = lastOverallProgressReported + (finalProgressValue/ totalDeviceCount);
 
-                            if (tempProgress == subtestCount)
+                            if (subTestIndex == subtestCount)
                             {
                                 // On the last device, completion is flagged only once overall
                                 // progress really reaches 100. If it does not, the finally block
