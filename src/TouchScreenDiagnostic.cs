@@ -261,8 +261,8 @@ namespace Torritix.TechHub.Plugins
 
                     var subtests = TouchscreenDiagWrapperHelper.GetDiagnostics(GetTestName(diagnosticType), COMMODITY_TYPE.COMMODITY_TYPE_TOUCH_SCREEN, GetItemIdMappedValue(itemId));
                     var completeSubtestsList = GetDiagnosticscompleteSubtestsList();
-                    // If GetDiagnostics returns null, the count is 0. Note that line 248 would
-                    // then throw when a SubTests filter is given.
+                    // If GetDiagnostics returns null, the count is 0. Note that the filter below
+                    // would then throw when a SubTests filter is given.
                     subtestCount =subtests?.Count?? 0;
                     if (arguments?.SubTests?.Count>0)
                     {
@@ -323,7 +323,7 @@ namespace Torritix.TechHub.Plugins
                             {
                                 continue;
                             }
-                            List<SubTestParam> _params = new List<SubTestParam>();
+                            List<SubTestParam> subtestParams = new List<SubTestParam>();
                             
                             if (diagConsumer == DiagConsumerEnum.Service)
                             {
@@ -338,14 +338,14 @@ namespace Torritix.TechHub.Plugins
                                     {
                                         foreach (var p in subtestFromScript.Parameters)
                                         {
-                                            _params.Add(new SubTestParam() { Name = p.Name, Value = p.Value });
+                                            subtestParams.Add(new SubTestParam() { Name = p.Name, Value = p.Value });
                                         }
                                     }
                                     if (subtest.DiagTestKey.Equals("idiag.touchscreen.test.Multitouch"))
                                     {
                                         foreach (var p in subtestFromScript.Parameters)
                                         {
-                                            _params.Add(new SubTestParam() { Name = p.Name, Value = p.Value });
+                                            subtestParams.Add(new SubTestParam() { Name = p.Name, Value = p.Value });
                                         }
                                     }
                                 }
@@ -354,7 +354,7 @@ namespace Torritix.TechHub.Plugins
 
                             // The "0" argument and the subtest id select the UI test page. The
                             // result is collected by polling right after.
-                            await UiEngineInterfaceProxy.InvokeUI(IdmName, (ushort)subtest.SubTestId, "0", _params, cancellationToken);
+                            await UiEngineInterfaceProxy.InvokeUI(IdmName, (ushort)subtest.SubTestId, "0", subtestParams, cancellationToken);
                             string strCurTestState = "";
                             while ((strCurTestState = await UiEngineInterfaceProxy.GetTestStatus()) == "") { };
 
