@@ -74,7 +74,7 @@ public class TouchScreenRetriever : DebugExProperty, ITouchScreenRetriever
         {
             // Any failure, including cancellation, is logged and turned into an empty list, so
             // callers never see an exception.
-            _log.Error("Failure executing the Touchscreen Telemetry Data Collection.").Debug(ex);
+            _log.Error(TouchScreenDiagnostic.CollectErrorMessage).Debug(ex);
         }
         return new List<CommodityDataCommonFormat>();
     }
@@ -97,7 +97,7 @@ public class TouchScreenRetriever : DebugExProperty, ITouchScreenRetriever
 
         foreach (var device in touchScreenDevices)
         {
-            var devInfo = device.DeviceId;
+            var deviceInstanceId = device.DeviceId;
 
             // Only the first hardware ID is used; a device with an empty HardwareIds list throws
             // here.
@@ -113,11 +113,11 @@ public class TouchScreenRetriever : DebugExProperty, ITouchScreenRetriever
             // "TouchScreen_" prefix.
             finalList.Add(new TouchScreenInfoEx
             {
-                ItemId = "TouchScreen_" + devInfo,
+                ItemId = "TouchScreen_" + deviceInstanceId,
                 IsTestable = true,
                 Info = new TouchScreenDeviceInfo()
                 {
-                    DeviceInstanceId = devInfo,
+                    DeviceInstanceId = deviceInstanceId,
                     Name = device.Name,
                     Description = "Touchscreen",
                     HardwareId = hardwareIdString,
