@@ -19,14 +19,14 @@ namespace Torritix.TechHub.Plugins
             }
 
             var configurationDetails = _getConfiguration.Invoke(_wrapper, null);
-            var subStrings = (configurationDetails as string)?.Split("\n", StringSplitOptions.RemoveEmptyEntries);
+            var configurationLines = (configurationDetails as string)?.Split("\n", StringSplitOptions.RemoveEmptyEntries);
 
-            if (subStrings?.Any() ?? false)
+            if (configurationLines?.Any() ?? false)
             {
                 // The greedy match makes group 1 the second-to-last comma field, so
                 // "a,b,ID,c" yields "ID"; lines with fewer than two commas yield nothing and are
                 // dropped.
-                var validDeviceIds = subStrings
+                var validDeviceIds = configurationLines
                     .Select(config => new Regex(@".*,(.*),.*")
                         .Matches(config)
                         .Select(m => m.Groups[1]?.Value)
